@@ -6,12 +6,8 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using System.Windows.Shapes;
 using System.Xml.Serialization;
 using FaceParty.Common;
 using FaceParty.Exception;
@@ -28,8 +24,8 @@ using UIFramework.Controls;
 using UIFramework.Framework;
 using UIFramework.Pages;
 using UIFramework.Photo;
-using UIFramework.Web;
 using FaceParty.Localization;
+using Point = System.Windows.Point;
 
 namespace FaceParty
 {
@@ -464,7 +460,7 @@ namespace FaceParty
                 rawImage = ImageConverter.SystemToSdk(rawBitmap);
                 currentFaces = GetMetaData(persistence.PhotoManager.ActivePhoto);
                 
-                if (currentFaces == null || currentFaces == null)
+                if (currentFaces == null || currentFaces.Length == 0)
                 {
                     // Detection is queued on the dispatcher, so it starts after this navigation
                     // handler returns.
@@ -668,9 +664,9 @@ namespace FaceParty
         }
 
         /// <summary>
-        /// Derives a mask angle from the vector between the eye centres. The result lies in [-90,
-        /// 90). A difference of (-40, 0) gives 0. A difference of (-40, -40) has atan2 -135 degrees
-        /// and gives 22.5.
+        /// Derives a mask angle from the vector between the eye centres. The result lies in [-180,
+        /// 180). A difference of (-40, 0) gives 0. A difference of (-40, -40) has atan2 -135 degrees
+        /// and gives 45.
         /// </summary>
         public static float GetFaceInplaneRotationAngle(IList<Microsoft.FaceSdk.Common.PointF> faceShape)
         {
@@ -691,7 +687,7 @@ namespace FaceParty
             var oldangle = Math.Atan2(diff.Y, diff.X);
 
             // correct angle
-            double newangle = oldangle < 0 ? (oldangle + Math.PI) / 2 : (oldangle - Math.PI) / 2;
+            double newangle = oldangle < 0 ? oldangle + Math.PI : oldangle - Math.PI;
 
             // radian to angle
             newangle = newangle / Math.PI * 180;
