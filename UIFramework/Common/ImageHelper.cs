@@ -16,9 +16,9 @@ namespace UIFramework.Common
             var result = new WriteableBitmap(bitmap);
             var mark = new WriteableBitmap(new BitmapImage(new Uri("/UIFramework;component/Images/watermark.png", UriKind.Relative)));
             int left = result.PixelWidth - mark.PixelWidth, top = result.PixelHeight - mark.PixelHeight;
-            for (int y = Math.Max(0, -top); y < mark.PixelHeight; y++)
+            for (int y = 0; y < mark.PixelHeight; y++)
             {
-                for (int x = Math.Max(0, -left); x < mark.PixelWidth; x++)
+                for (int x = 0; x < mark.PixelWidth; x++)
                 {
                     int source = mark.Pixels[y * mark.PixelWidth + x], index = (top + y) * result.PixelWidth + left + x;
                     // Premultiplied: each channel is the mark's plus the photo's times the mark's transparency.

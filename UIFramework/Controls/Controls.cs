@@ -12,7 +12,7 @@ namespace UIFramework.Controls
     }
 
     /// <summary>
-    /// Shows its text on Show and hides again after a moment.
+    /// Shows its text on Show and hides it again after a moment.
     /// </summary>
     public class MovingMessageBox : Control
     {
@@ -40,56 +40,37 @@ namespace UIFramework.Controls
     /// <summary>
     /// Shows a reminder while faces are detected; the animation ends a moment after detection does.
     /// </summary>
-    public class FaceDetectingAnimation : Control
+    public class FaceDetectingAnimation : MovingMessageBox
     {
-        private readonly DispatcherTimer endTimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(0.5) };
-
-        public FaceDetectingAnimation()
-        {
-            Visibility = Visibility.Collapsed;
-            endTimer.Tick += (sender, e) =>
-            {
-                endTimer.Stop();
-                IsAnimationRunning = false;
-                Visibility = Visibility.Collapsed;
-            };
-        }
-
         public Brush MobileBrushResource { get; set; }
         public string DetectingReminder { get; set; }
         public string FailedReminder { get; set; }
         public string ShakePhoneReminder { get; set; }
-        public string Text { get; private set; }
         public bool IsFaceDetecting { get; private set; }
-        public bool IsAnimationRunning { get; private set; }
+        public bool IsAnimationRunning => Visibility == Visibility.Visible;
 
         public void DetectionBegin()
         {
-            IsFaceDetecting = IsAnimationRunning = true;
+            IsFaceDetecting = true;
             Visibility = Visibility.Visible;
             Text = DetectingReminder;
         }
 
-        public void DetectionSuccess()
-        {
-            EndDetection(ShakePhoneReminder);
-        }
+        public void DetectionSuccess() => EndDetection(ShakePhoneReminder);
 
-        public void DetectionFail()
-        {
-            EndDetection(FailedReminder);
-        }
+        public void DetectionFail() => EndDetection(FailedReminder);
 
         private void EndDetection(string reminder)
         {
             IsFaceDetecting = false;
             Text = reminder;
-            endTimer.Start();
+            Show();
         }
     }
 
     /// <summary>
-    /// A party mask centred on Position, with a remove button that raises ButtonClicked.
+    /// A party mask centred on Position, the default one while DataSource is null, with a remove button
+    /// that raises ButtonClicked.
     /// </summary>
     public class MaskControl : Grid
     {
@@ -115,9 +96,6 @@ namespace UIFramework.Controls
         public bool IsSelectable { get; set; }
         public double ArrowOpacity { get; set; }
 
-        /// <summary>
-        /// The centre of the mask on its canvas.
-        /// </summary>
         public Point Position
         {
             get { return position; }
@@ -129,9 +107,6 @@ namespace UIFramework.Controls
             }
         }
 
-        /// <summary>
-        /// The mask's image; null shows the default mask.
-        /// </summary>
         public object DataSource
         {
             get { return dataSource; }

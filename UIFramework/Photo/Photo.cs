@@ -68,9 +68,7 @@ namespace UIFramework.Photo
                 return null;
             var memory = new MemoryStream();
             using (var file = store.OpenFile(name, FileMode.Open))
-            {
                 file.CopyTo(memory);
-            }
             memory.Position = 0;
             return memory;
         }
@@ -81,9 +79,7 @@ namespace UIFramework.Photo
                 return;
             stream.Position = 0;
             using (var file = store.CreateFile(name))
-            {
                 stream.CopyTo(file);
-            }
         }
     }
 }

@@ -23,11 +23,7 @@ namespace System.Windows.Controls
 
     public class Canvas : Panel
     {
-        public static double GetLeft(UIElement element) => element.CanvasLeft;
-
         public static void SetLeft(UIElement element, double length) => element.CanvasLeft = length;
-
-        public static double GetTop(UIElement element) => element.CanvasTop;
 
         public static void SetTop(UIElement element, double length) => element.CanvasTop = length;
     }

@@ -17,14 +17,8 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri)
-        {
-            Content = content;
-            Uri = uri;
-        }
-
-        public object Content { get; }
-        public Uri Uri { get; }
+        public object Content { get; internal set; }
+        public Uri Uri { get; internal set; }
         public NavigationMode NavigationMode { get; internal set; }
     }
 
@@ -39,11 +33,7 @@ namespace System.Windows.Navigation
 
         public Uri CurrentSource => Frame.CurrentSource;
 
-        public bool Navigate(Uri source)
-        {
-            Frame.Navigate(source);
-            return true;
-        }
+        public void Navigate(Uri source) => Frame.Navigate(source);
 
         public void GoBack() => Frame.GoBack();
     }
@@ -51,9 +41,9 @@ namespace System.Windows.Navigation
 
 namespace Microsoft.Phone.Controls
 {
-    public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34 }
+    public enum PageOrientation { Portrait = 1, PortraitUp = 5, LandscapeLeft = 18, LandscapeRight = 34 }
 
-    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
+    public enum SupportedPageOrientation { Portrait = 1, PortraitOrLandscape = 3 }
 
     public class OrientationChangedEventArgs : EventArgs
     {
@@ -108,16 +98,17 @@ namespace Microsoft.Phone.Controls
 
         private void Show(PhoneApplicationPage page, Uri uri, NavigationMode mode)
         {
-            Page?.OnNavigatedFrom(new NavigationEventArgs(page, uri) { NavigationMode = mode });
+            var args = new NavigationEventArgs { Content = page, Uri = uri, NavigationMode = mode };
+            Page?.OnNavigatedFrom(args);
             Content = page;
             CurrentSource = uri;
             page.NavigationService.Frame = this;
-            page.OnNavigatedTo(new NavigationEventArgs(page, uri) { NavigationMode = mode });
+            page.OnNavigatedTo(args);
             Layout();
         }
 
         // The user leaves the app: the page is navigated from with no content.
-        internal void Leave() => Page.OnNavigatedFrom(new NavigationEventArgs(null, new Uri("app://external/")));
+        internal void Leave() => Page.OnNavigatedFrom(new NavigationEventArgs { Uri = new Uri("app://external/") });
 
         internal void Rotate(PageOrientation orientation)
         {
@@ -167,13 +158,9 @@ namespace Microsoft.Phone.Tasks
 {
     public enum TaskResult { None, OK, Cancel }
 
-    public class TaskEventArgs : EventArgs
+    public class PhotoResult : EventArgs
     {
         public TaskResult TaskResult { get; internal set; }
-    }
-
-    public class PhotoResult : TaskEventArgs
-    {
         public System.IO.Stream ChosenPhoto { get; internal set; }
     }
 

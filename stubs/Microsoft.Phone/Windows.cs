@@ -11,8 +11,8 @@ using System.Xml.Linq;
 namespace System.Windows
 {
     public enum Visibility { Visible, Collapsed }
-    public enum MessageBoxButton { OK, OKCancel }
-    public enum MessageBoxResult { None, OK = 1, Cancel = 2 }
+    public enum MessageBoxButton { OK }
+    public enum MessageBoxResult { None, OK }
 
     public record struct Point(double X, double Y);
 

@@ -40,12 +40,14 @@ namespace PhoneHost
 
         public void Run(string command)
         {
-            Execute(command.Trim().Split(' ', 2));
+            Execute(command);
             Settle();
         }
 
-        private void Execute(string[] words)
+        // Carries out one command without running the dispatcher.
+        public void Execute(string command)
         {
+            var words = command.Trim().Split(' ', 2);
             var argument = words.Last();
             switch (words[0])
             {
@@ -76,17 +78,25 @@ namespace PhoneHost
             }
         }
 
-        // Runs the dispatcher, laying out the page after each round, until nothing is queued or timed.
+        // One dispatcher round, then the layout pass; false when nothing ran.
+        public bool Step()
+        {
+            if (!Dispatcher.Current.Run())
+                return false;
+            App.RootFrame.Layout();
+            return true;
+        }
+
+        // Runs the dispatcher until nothing is queued or timed.
         public void Settle()
         {
             while (!Closed)
             {
-                if (Dispatcher.Current.Run())
-                    App.RootFrame.Layout();
-                else if (Dispatcher.Current.NextDue is DateTime due)
-                    Thread.Sleep(due > DateTime.Now ? due - DateTime.Now : TimeSpan.Zero);
-                else
+                if (Step())
+                    continue;
+                if (!(Dispatcher.Current.NextDue is DateTime due))
                     return;
+                Thread.Sleep(due > DateTime.Now ? due - DateTime.Now : TimeSpan.Zero);
             }
         }
 
