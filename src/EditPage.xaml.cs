@@ -262,8 +262,10 @@ namespace FaceParty
         {
             if (successEffect == null)
             {
-                Stream stream = TitleContainer.OpenStream("Assets/Sound/WindowsShutdown.wav");
-                successEffect = SoundEffect.FromStream(stream);
+                using (Stream stream = TitleContainer.OpenStream("Assets/Sound/WindowsShutdown.wav"))
+                {
+                    successEffect = SoundEffect.FromStream(stream);
+                }
                 FrameworkDispatcher.Update();
             }
             successEffect.Play();
