@@ -170,7 +170,7 @@ namespace FaceParty
 
             // With Uniform stretch, adds half the vertical gap between imgGrid and the rendered
             // image.
-            if (transform.Strech == Stretch.Uniform)
+            if (transform.Stretch == Stretch.Uniform)
             {
                 layout.CenterY += (imgGrid.Height - imgViewer.ActualHeight) / 2;
             }
@@ -237,7 +237,7 @@ namespace FaceParty
 
                     // Centres the scaled source in PhotoFrameGrid. For example, a grid 480 wide
                     // and a source 800 wide at scale 0.5 add 40.
-                    if (transform.Strech == Stretch.Uniform)
+                    if (transform.Stretch == Stretch.Uniform)
                     {
                         layout.CenterY += (PhotoFrameGrid.ActualHeight 
                             - transform.SourceSize.Height * transform.ScaleY) / 2;
@@ -428,7 +428,7 @@ namespace FaceParty
                     RawBitmap.CreateOptions = BitmapCreateOptions.None;
                 }
 
-                transform.Strech = imgViewer.Stretch;
+                transform.Stretch = imgViewer.Stretch;
                 transform.ViewSize = imgViewer.DesiredSize;
 
                 if (RawBitmap != null)
@@ -771,7 +771,7 @@ namespace FaceParty
             }
         }
 
-        public Stretch Strech
+        public Stretch Stretch
         {
             get { return stretch; }
             set
@@ -790,7 +790,7 @@ namespace FaceParty
             if (sourceSize == Size.Empty)
                 return;
 
-            switch (Strech)
+            switch (Stretch)
             {
                 case Stretch.None:
                     ScaleX = 1;

@@ -24,7 +24,7 @@ namespace FaceParty.Tests
         [InlineData(Stretch.UniformToFill, 1, 1, -360, 0)]
         public void ImageTransformMapsImageToView(Stretch stretch, double scaleX, double scaleY, double originX, double originY)
         {
-            var transform = new ImageTransform() { Strech = stretch, ViewSize = new Size(480, 800) };
+            var transform = new ImageTransform() { Stretch = stretch, ViewSize = new Size(480, 800) };
             transform.SourceSize = stretch == Stretch.None ? new Size(800, 800) : new Size(1200, 800);
             Assert.Equal((scaleX, scaleY, originX, originY), (transform.ScaleX, transform.ScaleY, transform.OriginX, transform.OriginY));
             Assert.Equal(originX + 100 * scaleX, transform.XImageToView(100), 6);
