@@ -215,19 +215,19 @@ namespace FaceParty
                     double offsetY = maskControl.Position.Y - layout.CenterY;
 
                     // resize for touch drag
-                    double oldwidth = layout.Width / HorizontalScaleOfFaceRect / wrapper.Face.Region.Width;
-                    double oldheight = layout.Height / VerticalScaleOfFaceRect / wrapper.Face.Region.Height;
+                    double oldScaleX = layout.Width / HorizontalScaleOfFaceRect / wrapper.Face.Region.Width;
+                    double oldScaleY = layout.Height / VerticalScaleOfFaceRect / wrapper.Face.Region.Height;
 
                     // Skips masks whose old scale is zero, so the rescale below never divides by
                     // zero.
-                    if (oldwidth == 0 || oldheight == 0)
+                    if (oldScaleX == 0 || oldScaleY == 0)
                     {
                         continue;
                     }
 
                     // For example, an offset of 10 at old scale 0.5 becomes 20 at new scale 1.0.
-                    offsetX *= transform.ScaleX / oldwidth;
-                    offsetY *= transform.ScaleY / oldheight;
+                    offsetX *= transform.ScaleX / oldScaleX;
+                    offsetY *= transform.ScaleY / oldScaleY;
 
                     layout.CenterX = transform.XImageToView(wrapper.Face.Region.Center.X);
                     layout.CenterY = transform.YImageToView(wrapper.Face.Region.Center.Y);
@@ -421,19 +421,19 @@ namespace FaceParty
             // masks are laid out again only once the image has a non-zero desired size.
             this.LayoutUpdated += (sender, e) =>
             {
-                BitmapImage RawBitmap = imgViewer.Source as BitmapImage;
-                if (RawBitmap != null)
+                BitmapImage bitmapImage = imgViewer.Source as BitmapImage;
+                if (bitmapImage != null)
                 {
                     // Make sure the bitmap actual size is known.
-                    RawBitmap.CreateOptions = BitmapCreateOptions.None;
+                    bitmapImage.CreateOptions = BitmapCreateOptions.None;
                 }
 
                 transform.Stretch = imgViewer.Stretch;
                 transform.ViewSize = imgViewer.DesiredSize;
 
-                if (RawBitmap != null)
+                if (bitmapImage != null)
                 {
-                    transform.SourceSize = new Size(RawBitmap.PixelWidth, RawBitmap.PixelHeight);
+                    transform.SourceSize = new Size(bitmapImage.PixelWidth, bitmapImage.PixelHeight);
                 }
 
                 Size size = imgViewer.DesiredSize;
@@ -449,16 +449,16 @@ namespace FaceParty
             if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New)
             {
                 // load from module
-                BitmapImage RawBitmap = new BitmapImage();
+                BitmapImage bitmapImage = new BitmapImage();
                 // Decodes immediately so PixelWidth and PixelHeight are valid on the following
                 // lines.
-                RawBitmap.CreateOptions = BitmapCreateOptions.None;
-                RawBitmap.SetSource(persistence.PhotoManager.ActivePhoto.OriginalStream);
-                imgViewer.Source = RawBitmap;
+                bitmapImage.CreateOptions = BitmapCreateOptions.None;
+                bitmapImage.SetSource(persistence.PhotoManager.ActivePhoto.OriginalStream);
+                imgViewer.Source = bitmapImage;
 
-                transform.SourceSize = new Size(RawBitmap.PixelWidth, RawBitmap.PixelHeight);
+                transform.SourceSize = new Size(bitmapImage.PixelWidth, bitmapImage.PixelHeight);
                 // Filling the cache here stops GetRawBitmap from rebuilding it.
-                rawBitmap = new WriteableBitmap(RawBitmap);
+                rawBitmap = new WriteableBitmap(bitmapImage);
                 rawImage = ImageConverter.SystemToSdk(rawBitmap);
                 currentFaces = GetMetaData(persistence.PhotoManager.ActivePhoto);
                 
