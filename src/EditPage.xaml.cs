@@ -436,8 +436,7 @@ namespace FaceParty
                     transform.SourceSize = new Size(bitmapImage.PixelWidth, bitmapImage.PixelHeight);
                 }
 
-                Size size = imgViewer.DesiredSize;
-                if ((size.Width != 0) && (imgViewer.DesiredSize.Height != 0))
+                if ((imgViewer.DesiredSize.Width != 0) && (imgViewer.DesiredSize.Height != 0))
                     this.UpdateMaskLayout();
             };
         }
@@ -613,17 +612,14 @@ namespace FaceParty
                 if (currentFaces.Length == 0)
                 {
                     faceDetectingAnimation.DetectionFail();
-                    string str = null;
                     // If the current page is no longer EditPage, returns without the dialog.
                     if (this.NavigationService.CurrentSource.OriginalString != Localization.Strings.EditPageName)
                     {
                         return;
                     }
 
-                    str = Localization.Strings.noneFaceDetectionState;
-
                     // OK flags MainPage and goes back to it.
-                    if (MessageBoxResult.OK == MessageBox.Show(str))
+                    if (MessageBoxResult.OK == MessageBox.Show(Localization.Strings.noneFaceDetectionState))
                     {
                         MainPage.IsBackFromFaceDetectionFailed = true;
                         this.NavigationService.GoBack();
@@ -682,7 +678,7 @@ namespace FaceParty
                 .Select(i => faceShape[i]).AroundRect().Center;
 
             var rightcenter = Enumerable.Range(rightContour.Index, rightContour.Count)
-                .Select(i => faceShape[i]).AroundRect().Center; ;
+                .Select(i => faceShape[i]).AroundRect().Center;
 
             // compute angle
             var diff = leftcenter - rightcenter;
@@ -709,26 +705,22 @@ namespace FaceParty
 
         public double XViewToImage(double x)
         {
-            double ret = (x - OriginX) / ScaleX;
-            return ret;
+            return (x - OriginX) / ScaleX;
         }
 
         public double YViewToImage(double y)
         {
-            double ret = (y - OriginY) / ScaleY;
-            return ret;
+            return (y - OriginY) / ScaleY;
         }
 
         public double XImageToView(double x)
         {
-            double ret = x * ScaleX + OriginX;
-            return ret;
+            return x * ScaleX + OriginX;
         }
 
         public double YImageToView(double y)
         {
-            double ret = y * ScaleY + OriginY;
-            return ret;
+            return y * ScaleY + OriginY;
         }
 
         // These scale values should be recalculated if the
